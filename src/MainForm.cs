@@ -102,7 +102,7 @@ namespace DevrantScreenshot
             ctrl = e.Control;
 
             // Arrow keys are ignored during a mouse drag; with Ctrl they resize from the fixed
-            // top-left corner instead of moving.
+            // top-left corner instead of moving, down to one pixel.
             if (startClipping == false) {
                 if (ctrl == false) switch (e.KeyCode) {
                     case Keys.Left:
@@ -128,7 +128,7 @@ namespace DevrantScreenshot
                 }
                 else switch (e.KeyCode) {
                     case Keys.Left:
-                        clip.Width -= speed;
+                        clip.Width = Math.Max(1, clip.Width - speed);
                         correctClipSize();
                         this.Invalidate();
                         break;
@@ -138,7 +138,7 @@ namespace DevrantScreenshot
                         this.Invalidate();
                         break;
                     case Keys.Up:
-                        clip.Height -= speed;
+                        clip.Height = Math.Max(1, clip.Height - speed);
                         correctClipSize();
                         this.Invalidate();
                         break;
@@ -180,8 +180,8 @@ namespace DevrantScreenshot
                     clip = screenClip;
                     clipping = false;
                 }
-                // A drag that ends at its start point also clears the selection.
-                if (clip.Width == 0 && clip.Height == 0) {
+                // A drag that ends with no width or no height also clears the selection.
+                if (clip.Width == 0 || clip.Height == 0) {
                     clip = screenClip;
                     clipping = false;
                 }
@@ -191,6 +191,10 @@ namespace DevrantScreenshot
                 this.Invalidate();
             }
             if (e.Button == MouseButtons.Right) {
+                if (clip.Width == 0 || clip.Height == 0) {
+                    clip = screenClip;
+                    clipping = false;
+                }
                 startClipping = false;
                 moveClipping = false;
                 invertClip();

@@ -78,6 +78,7 @@ namespace DevrantScreenshot.Tests
             Assert.Equal(new Rectangle(10, 20, 50, 50), Save(new Overlay().Hold(Keys.ShiftKey | Keys.Shift).Drag(10, 20, 60, 30)));
             Assert.Equal(capture, Save(new Overlay().Drag(10, 20, 60, 50).Down(MouseButtons.Left, 5, 5).Up(MouseButtons.Left, 5, 5)));
             Assert.Equal(capture, Save(new Overlay().Down(MouseButtons.Left, 10, 20).MoveTo(MouseButtons.Left, 40, 40).MoveTo(MouseButtons.Left, 10, 20).Up(MouseButtons.Left, 10, 20)));
+            Assert.Equal(capture, Save(new Overlay().Drag(10, 20, 60, 20)));
         }
 
         [Fact]
@@ -87,6 +88,9 @@ namespace DevrantScreenshot.Tests
             var resized = new Overlay().Drag(10, 20, 60, 50).Hold(Keys.ControlKey | Keys.Control)
                 .Down(MouseButtons.Right, 60, 50).MoveTo(MouseButtons.Right, 90, 60).Up(MouseButtons.Right, 90, 60);
             Assert.Equal(new Rectangle(10, 20, 80, 40), Save(resized));
+            var flattened = new Overlay().Drag(10, 20, 60, 50).Hold(Keys.ControlKey | Keys.Control)
+                .Down(MouseButtons.Right, 60, 50).MoveTo(MouseButtons.Right, 90, 20).Up(MouseButtons.Right, 90, 20);
+            Assert.Equal(capture, Save(flattened));
         }
 
         [Fact]
@@ -94,6 +98,7 @@ namespace DevrantScreenshot.Tests
             Assert.Equal(new Rectangle(11, 25, 50, 30), Save(new Overlay().Drag(10, 20, 60, 50).Press(Keys.Right).Press(Keys.Down | Keys.Shift)));
             Assert.Equal(new Rectangle(0, 70, 50, 30), Save(new Overlay().Drag(10, 20, 60, 50).Press(Keys.Left | Keys.Shift, 3).Press(Keys.Down | Keys.Shift, 20)));
             Assert.Equal(new Rectangle(10, 20, 51, 80), Save(new Overlay().Drag(10, 20, 60, 50).Press(Keys.Right | Keys.Control).Press(Keys.Down | Keys.Control | Keys.Shift, 20)));
+            Assert.Equal(new Rectangle(10, 20, 1, 1), Save(new Overlay().Drag(10, 20, 60, 50).Press(Keys.Left | Keys.Control, 60).Press(Keys.Up | Keys.Control | Keys.Shift, 10)));
             var dragging = new Overlay().Down(MouseButtons.Left, 10, 20).MoveTo(MouseButtons.Left, 60, 50).Press(Keys.Right).Press(Keys.Down | Keys.Control);
             Assert.Equal(new Rectangle(10, 20, 50, 30), Save(dragging.Up(MouseButtons.Left, 60, 50)));
         }
