@@ -27,11 +27,10 @@ namespace DevrantScreenshot
                     return;
                 }
             }
-            else {
-                Application.EnableVisualStyles();
-                Application.SetCompatibleTextRenderingDefault(false);
-                Application.Run(new MainForm());
-            }
+
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new MainForm());
         }
 
         // Functions
@@ -58,7 +57,7 @@ namespace DevrantScreenshot
         }
 		
 		private static ImageCodecInfo GetEncoder(ImageFormat format) {
-			foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageDecoders())
+			foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageEncoders())
 				if (codec.FormatID == format.Guid) return codec;
 			return null;
 		}
