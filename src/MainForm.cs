@@ -15,7 +15,7 @@ namespace DevrantScreenshot
         SolidBrush shotBrush = new SolidBrush(Color.FromArgb(128, 255, 255, 255));
         SizeF fontSize;
         Font font = new Font("Arial", 32, FontStyle.Regular, GraphicsUnit.Pixel);
-        Font font2 = new Font("Arial", 24, FontStyle.Regular, GraphicsUnit.Pixel);
+        Font clipFont = new Font("Arial", 24, FontStyle.Regular, GraphicsUnit.Pixel);
 
         const string title = "press enter to save";
 
@@ -50,7 +50,7 @@ namespace DevrantScreenshot
             // Width and height go negative when dragging up or left, so the label shows their
             // absolute values.
             var clipText = clip.X.ToString() + ", " + clip.Y.ToString() + ": " + Math.Abs(clip.Width).ToString() + ", " + Math.Abs(clip.Height).ToString();
-            var clipSize = e.Graphics.MeasureString(clipText, font2);
+            var clipSize = e.Graphics.MeasureString(clipText, clipFont);
 
             var clipPos = new Point();
             // The label sits above the selection when there is room, otherwise it is centered near
@@ -67,7 +67,7 @@ namespace DevrantScreenshot
                 // selection below, so it stays readable where it crosses the selection edge.
                 e.Graphics.ExcludeClip(clip);
                 e.Graphics.FillRectangle(transparent, new Rectangle(0, 0, Program.shot.Width, Program.shot.Height));
-                e.Graphics.DrawString(clipText, font2, Brushes.White, clipPos);
+                e.Graphics.DrawString(clipText, clipFont, Brushes.White, clipPos);
                 e.Graphics.ResetClip();
             }
             else
@@ -75,7 +75,7 @@ namespace DevrantScreenshot
 
 
             e.Graphics.SetClip(clip);
-            e.Graphics.DrawString(clipText, font2, Brushes.Black, clipPos);
+            e.Graphics.DrawString(clipText, clipFont, Brushes.Black, clipPos);
             e.Graphics.ResetClip();
             
         }
